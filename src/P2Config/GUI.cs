@@ -580,6 +580,7 @@ namespace PortablePersonality
                 if (subkey != null)
                 {
                     subkey.SetValue(property, value);
+                    subkey.Close();
                     return true;
                 }
                 else
@@ -954,6 +955,7 @@ namespace PortablePersonality
                 // enable buttons
                 btnOkay.Enabled = true;
                 btnApply.Enabled = true;
+                btnCancel.Enabled = true;
 
                 // check status
                 if (m_serviceCtrl.Status == ServiceControllerStatus.Running)
