@@ -782,6 +782,7 @@ namespace PortablePersonality
                         m_labelServiceStatus.Text = "Not Running";
                         menuItemCtrlServStop.Enabled=false;
                         menuItemCtrlServStart.Enabled = true;
+                        StopTimer();
                         break;
                     default:
                         m_labelServiceStatus.ForeColor = System.Drawing.Color.Gray;
