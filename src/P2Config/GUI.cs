@@ -1208,9 +1208,9 @@ namespace PortablePersonality
 
                 if (!PpConverter.IsValidUsernameFormat(txtBox.Text))
                 {
+                    txtBox.ForeColor = Color.Red;
                     if (!m_toolTipPassword.Active)
                     {
-                        txtBox.ForeColor = Color.Red;
                         m_toolTipPassword.Active = true;
                         m_toolTipPassword.SetToolTip(txtBox, "Password must consist of 8-16 alphanumeric characters");
                         m_toolTipPassword.Show("Password must consist of 8-16 alphanumeric characters", this, m_toolTipPasswordLocation, 2000);

@@ -56,6 +56,22 @@ namespace PortablePersonality.Tests
             }
         }
 
+        [Fact]
+        public void Password_TypedAgainAfterLeavingAnInvalidOne_IsKept()
+        {
+            using (Harness window = new Harness(true))
+            {
+                window.Open();
+                window.Type("m_textBoxPassword", "abc");
+                window.Raise("m_textBoxPassword", "OnLeave", EventArgs.Empty);
+                window.Type("m_textBoxPassword", "secret123");
+
+                TextBox passwordBox = window.Get<TextBox>("m_textBoxPassword");
+                Assert.Equal("secret123", passwordBox.Text);
+                Assert.Equal(Color.Black, passwordBox.ForeColor);
+            }
+        }
+
         [Theory]
         [InlineData("abcdefg", false)]
         [InlineData("abcdefgh", true)]
