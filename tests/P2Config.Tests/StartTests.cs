@@ -29,7 +29,7 @@ namespace PortablePersonality.Tests
                 ListView list = window.Get<ListView>("m_listViewAccountNames");
                 Assert.Equal(new[] { "alice1234", "bobby5678" }, Texts(list));
                 Assert.All(list.Items.Cast<ListViewItem>(), item => Assert.Equal(0, item.ImageIndex));
-                Assert.Equal(1, window.Get<ImageList>("m_iconList").Images.Count);
+                Assert.Single(window.Get<ImageList>("m_iconList").Images);
             }
         }
 
