@@ -321,9 +321,17 @@ namespace PortablePersonality
                 {
                     string srvPath = (string)servProp;
                     srvPath = srvPath.Trim(new char[] { '\"' });
-                    FileInfo fiSrv = new FileInfo(srvPath);
-                    assembly = Assembly.LoadFrom(fiSrv.FullName);
-                    versionServ = assembly.GetName().Version.ToString();
+                    try
+                    {
+                        FileInfo fiSrv = new FileInfo(srvPath);
+                        assembly = Assembly.LoadFrom(fiSrv.FullName);
+                        versionServ = assembly.GetName().Version.ToString();
+                    }
+                    catch (Exception ex)
+                    {
+                        // no .NET assembly (arguments, native image): the version stays unknown
+                        Trace.TraceWarning("Reading the version of P2Service failed with exception: " + ex.ToString());
+                    }
 
                     // cleanup
                     assembly = null;

@@ -75,6 +75,21 @@ namespace PortablePersonality.Tests
             }
         }
 
+        [Fact]
+        public void Start_ImagePathWithArguments_ShowsAccountsAndUnknownVersion()
+        {
+            using (Harness window = new Harness(true, "alice1234", "secret123"))
+            {
+                Harness.SetServiceValue("ImagePath", "\"" + Harness.ServiceImage + "\" -service");
+                window.Open();
+                Assert.Equal(new[] { "alice1234" }, Texts(window.Get<ListView>("m_listViewAccountNames")));
+
+                var about = Harness.Answer("About Portable Personality", DialogResult.OK);
+                window.Get<MenuItem>("menuItemHelpAbout").PerformClick();
+                Assert.Contains("P2Service version: unknown", about);
+            }
+        }
+
         internal static string[] Texts(ListView list)
         {
             return list.Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
