@@ -718,7 +718,8 @@ namespace PortablePersonality
                     accounts[2*i] = m_listUserAccounts[i].AccountName;
                     accounts[2*i+1] = m_listUserAccounts[i].Password;
                 }
-                SetServiceRegProperty("accounts", accounts);
+                if (!SetServiceRegProperty("accounts", accounts))
+                    throw new Exception("Cannot access Registry Key " + Registry.LocalMachine.ToString() + @"\" + c_serviceRegPath);
             }
             catch (Exception ex)
             {

@@ -130,6 +130,24 @@ namespace PortablePersonality.Tests
         }
 
         [Fact]
+        public void Apply_NoServiceKey_ShowsErrorAndStaysEnabled()
+        {
+            using (Harness window = new Harness(false))
+            {
+                Harness.Answer("Portable Personality not installed", DialogResult.OK);
+                window.Open();
+                window.Type("m_textBoxAccountName", "alice1234");
+                window.Type("m_textBoxPassword", "secret123");
+                window.Get<Button>("m_btnAddAccount").PerformClick();
+                var error = Harness.Answer("Error", DialogResult.OK);
+                window.Get<Button>("btnApply").PerformClick();
+
+                Assert.NotEmpty(error);
+                Assert.True(window.Get<Button>("btnApply").Enabled);
+            }
+        }
+
+        [Fact]
         public void Ok_UnfinishedAccount_IsAddedFirst()
         {
             using (Harness window = new Harness(true))
