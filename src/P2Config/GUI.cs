@@ -26,6 +26,7 @@ namespace PortablePersonality
         private const string c_serviceNameInternal      = "P2_Service";
         private const string c_serviceName              = "Portable Personality";
         private const string c_serviceRegPath           = @"SYSTEM\CurrentControlSet\Services\P2_Service";
+        private const int c_serviceTimeout              = 30;       // s the service may take to start or stop
 
         private const string c_initialAccountName                   = "Enter Account Name..";
         private const string c_initialPassword                      = "Enter Password..";
@@ -1039,7 +1040,7 @@ namespace PortablePersonality
                 m_serviceCtrl.Start();
                 Thread.Sleep(100);
                 m_serviceCtrl.Refresh();
-                m_serviceCtrl.WaitForStatus(ServiceControllerStatus.Running);
+                m_serviceCtrl.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(c_serviceTimeout));
             }
             catch { }
             finally
@@ -1058,7 +1059,7 @@ namespace PortablePersonality
                 m_serviceCtrl.Stop();
                 Thread.Sleep(100);
                 m_serviceCtrl.Refresh();
-                m_serviceCtrl.WaitForStatus(ServiceControllerStatus.Stopped);
+                m_serviceCtrl.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(c_serviceTimeout));
             }
             catch { }
             finally

@@ -177,13 +177,17 @@ namespace System.ServiceProcess
         }
 
         /// <summary>
-        /// Waits until the service has the given state.
+        /// Waits until the service has the given state; throws TimeoutException when it has
+        /// not got it within the timeout.
         /// </summary>
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
         {
+            Stopwatch watch = Stopwatch.StartNew();
             Refresh();
             while (Status != desiredStatus)
             {
+                if (watch.Elapsed >= timeout)
+                    throw new TimeoutException("Service " + m_serviceName + " did not reach the state " + desiredStatus + ".");
                 Thread.Sleep(c_pollInterval);
                 Refresh();
             }
