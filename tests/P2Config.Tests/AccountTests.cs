@@ -8,7 +8,7 @@ using Xunit;
 namespace PortablePersonality.Tests
 {
     /// <summary>
-    /// Jobs 2-6: the accounts, added, removed, written by Apply / OK, or left by Cancel.
+    /// The accounts: shown, added, removed, written by Apply / OK, or left by Cancel.
     /// </summary>
     public class AccountTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace PortablePersonality.Tests
 {
     /// <summary>
-    /// Job 9, Logs > Open Log Viewer, with the Event Viewer and User32 stand-ins.
+    /// Logs > Open Log Viewer, with the Event Viewer and User32 stand-ins.
     /// </summary>
     public class LogViewerTests
     {

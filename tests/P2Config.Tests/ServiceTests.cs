@@ -13,7 +13,7 @@ using Xunit;
 namespace PortablePersonality.Tests
 {
     /// <summary>
-    /// Jobs 5, 7 and 8 with the stand-in P2Service: the status, Actions > Start / Stop, and
+    /// With the stand-in P2Service: the status, Actions > Start / Stop, and
     /// what Apply does with the service.
     /// </summary>
     public class ServiceTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace PortablePersonality.Tests
 {
     /// <summary>
-    /// Job 1, the start (both branches), and job 10, Help > About.
+    /// The start (service installed or not), and Help > About.
     /// </summary>
     public class StartTests
     {
