@@ -78,11 +78,11 @@ namespace PortablePersonality
         private System.Windows.Forms.Button m_btnAddAccount;
         private System.Windows.Forms.TextBox m_textBoxAccountName;
         private System.Windows.Forms.TextBox m_textBoxPassword;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label labelPassword;
+        private System.Windows.Forms.Label labelAccountName;
         private System.Windows.Forms.ListView m_listViewAccountNames;
         private System.Windows.Forms.Timer timerTimeElapsed;
-        private System.Windows.Forms.MenuItem menuItem1;
+        private System.Windows.Forms.MenuItem menuItemHelp;
         private System.Windows.Forms.MenuItem menuItemHelpAbout;
         private System.Windows.Forms.Button btnApply;
         private System.Windows.Forms.Button btnOkay;
@@ -1302,12 +1302,12 @@ namespace PortablePersonality
             this.m_btnAddAccount = new System.Windows.Forms.Button();
             this.m_textBoxAccountName = new System.Windows.Forms.TextBox();
             this.m_textBoxPassword = new System.Windows.Forms.TextBox();
-            this.label3 = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
+            this.labelPassword = new System.Windows.Forms.Label();
+            this.labelAccountName = new System.Windows.Forms.Label();
             this.m_listViewAccountNames = new System.Windows.Forms.ListView();
             this.m_iconList = new System.Windows.Forms.ImageList(this.components);
             this.timerTimeElapsed = new System.Windows.Forms.Timer(this.components);
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.menuItemHelp = new System.Windows.Forms.MenuItem();
             this.menuItemHelpAbout = new System.Windows.Forms.MenuItem();
             this.btnApply = new System.Windows.Forms.Button();
             this.btnOkay = new System.Windows.Forms.Button();
@@ -1374,8 +1374,8 @@ namespace PortablePersonality
             this.m_tabPageAccount.Controls.Add(this.m_btnAddAccount);
             this.m_tabPageAccount.Controls.Add(this.m_textBoxAccountName);
             this.m_tabPageAccount.Controls.Add(this.m_textBoxPassword);
-            this.m_tabPageAccount.Controls.Add(this.label3);
-            this.m_tabPageAccount.Controls.Add(this.label2);
+            this.m_tabPageAccount.Controls.Add(this.labelPassword);
+            this.m_tabPageAccount.Controls.Add(this.labelAccountName);
             this.m_tabPageAccount.Controls.Add(this.m_listViewAccountNames);
             this.m_tabPageAccount.Location = new System.Drawing.Point(4, 22);
             this.m_tabPageAccount.Name = "m_tabPageAccount";
@@ -1431,23 +1431,23 @@ namespace PortablePersonality
             this.m_textBoxPassword.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.m_textBoxPassword_KeyPress);
             this.m_textBoxPassword.TextChanged += new System.EventHandler(this.m_textBoxPassword_TextChanged);
             // 
-            // label3
+            // labelPassword
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(118, 219);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(84, 13);
-            this.label3.TabIndex = 2;
-            this.label3.Text = "Enter Password:";
+            this.labelPassword.AutoSize = true;
+            this.labelPassword.Location = new System.Drawing.Point(118, 219);
+            this.labelPassword.Name = "labelPassword";
+            this.labelPassword.Size = new System.Drawing.Size(84, 13);
+            this.labelPassword.TabIndex = 2;
+            this.labelPassword.Text = "Enter Password:";
             // 
-            // label2
+            // labelAccountName
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(93, 188);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(109, 13);
-            this.label2.TabIndex = 1;
-            this.label2.Text = "Enter Account Name:";
+            this.labelAccountName.AutoSize = true;
+            this.labelAccountName.Location = new System.Drawing.Point(93, 188);
+            this.labelAccountName.Name = "labelAccountName";
+            this.labelAccountName.Size = new System.Drawing.Size(109, 13);
+            this.labelAccountName.TabIndex = 1;
+            this.labelAccountName.Text = "Enter Account Name:";
             // 
             // m_listViewAccountNames
             // 
@@ -1473,12 +1473,12 @@ namespace PortablePersonality
             this.timerTimeElapsed.Interval = 1000;
             this.timerTimeElapsed.Tick += new System.EventHandler(this.timerTimeElapsed_Tick);
             // 
-            // menuItem1
+            // menuItemHelp
             // 
-            this.menuItem1.Index = 2;
-            this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.menuItemHelp.Index = 2;
+            this.menuItemHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuItemHelpAbout});
-            this.menuItem1.Text = "&Help";
+            this.menuItemHelp.Text = "&Help";
             // 
             // menuItemHelpAbout
             // 
@@ -1540,7 +1540,7 @@ namespace PortablePersonality
             this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuItemCtrlServ,
             this.menuItemLogs,
-            this.menuItem1});
+            this.menuItemHelp});
             // 
             // m_panelServiceStatus
             // 
