@@ -333,11 +333,8 @@ namespace PortablePersonality
                         // no .NET assembly (arguments, native image): the version stays unknown
                         Trace.TraceWarning("Reading the version of P2Service failed with exception: " + ex.ToString());
                     }
-
-                    // cleanup
-                    assembly = null;
                 }
-                Trace.WriteLine("strVersionServ = " + versionServ);
+                Trace.WriteLine("versionServ = " + versionServ);
 
                 // init version strings in dialog About
                 m_aboutDlg = new AboutDlg(versionCtrl, versionServ);
@@ -351,8 +348,7 @@ namespace PortablePersonality
                     // initialize account list
                     m_listUserAccounts = new List<P2UserAccount>(length);
 
-                    int i = 0;
-                    for (; i < length; i++)
+                    for (int i = 0; i < length; i++)
                     {
                         m_listUserAccounts.Add(new P2UserAccount(accounts[i*2], accounts[i*2+1]));
                     }
@@ -835,13 +831,13 @@ namespace PortablePersonality
         private void UpdateTimeElapsed()
         {
             m_timeElapsedSinceStart = m_timeElapsedSinceStart.Add(new TimeSpan(0, 0, 1));
-            string strTemp = m_timeElapsedSinceStart.ToString();
+            string elapsedText = m_timeElapsedSinceStart.ToString();
             int cutIndex;
-            if (-1 != (cutIndex = strTemp.IndexOf('.')))
-                strTemp = strTemp.Substring(0, cutIndex);
+            if (-1 != (cutIndex = elapsedText.IndexOf('.')))
+                elapsedText = elapsedText.Substring(0, cutIndex);
 
             // set panel
-            m_panelElapsedTime.Text = strTemp;
+            m_panelElapsedTime.Text = elapsedText;
 
             // change ToolTip if needed
             if (m_timeElapsedSinceStart.Days == 0)
