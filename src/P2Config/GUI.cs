@@ -833,7 +833,8 @@ namespace PortablePersonality
             m_timeElapsedSinceStart = m_timeElapsedSinceStart.Add(new TimeSpan(0, 0, 1));
             string elapsedText = m_timeElapsedSinceStart.ToString();
             int cutIndex;
-            if (-1 != (cutIndex = elapsedText.IndexOf('.')))
+            // cut the fraction of a second, after the seconds ([d.]hh:mm:ss.fffffff)
+            if (-1 != (cutIndex = elapsedText.IndexOf('.', elapsedText.LastIndexOf(':'))))
                 elapsedText = elapsedText.Substring(0, cutIndex);
 
             // set panel

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -23,7 +24,7 @@ namespace PortablePersonality.Tests
         {
             using (Harness window = new Harness(true))
             {
-                window.Open();
+                ConfigGUI gui = window.Open();
                 Label status = window.Get<Label>("m_labelServiceStatus");
                 Harness.PumpUntil(() => status.Text == "Not Running");
                 ServiceController outside = ServiceController.GetServices().Single(s => s.ServiceName == "P2_Service");
@@ -33,7 +34,14 @@ namespace PortablePersonality.Tests
                 Assert.Equal(Color.Green, status.ForeColor);
                 Assert.True(window.Get<MenuItem>("menuItemCtrlServStop").Enabled);
                 Assert.False(window.Get<MenuItem>("menuItemCtrlServStart").Enabled);
-                Assert.Matches(@"^\d\d:\d\d:\d\d$", window.Get<StatusBarPanel>("m_panelElapsedTime").Text);
+                StatusBarPanel elapsed = window.Get<StatusBarPanel>("m_panelElapsedTime");
+                Assert.Matches(@"^\d\d:\d\d:\d\d$", elapsed.Text);
+
+                // running for more than a day: d.hh:mm:ss
+                typeof(ConfigGUI).GetField("m_timeElapsedSinceStart", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(gui, new TimeSpan(1, 2, 3, 4, 500));
+                Harness.PumpUntil(() => elapsed.Text != "" && elapsed.Text[0] == '1');
+                Assert.Matches(@"^1\.02:03:0\d$", elapsed.Text);
 
                 outside.Stop();
                 Harness.PumpUntil(() => status.Text == "Not Running");
